@@ -57,7 +57,7 @@ namespace Defines__
         static void Main(string[] args)
         {
             string t = "";
-            CArchive Map = new CArchive(@"C:\Users\mapmaker\Desktop\Spells.w3x");
+            CArchive Map = new CArchive(args.Length > 0 ? args[0] : @"C:\Users\mapmaker\Desktop\Spells.w3x");
             Map.ExportFile(TEMP_FILE, TEMP_FILE);
             var FileMan = new StreamReader(File.Open(TEMP_FILE, FileMode.Open, FileAccess.ReadWrite));
             t = FileMan.ReadToEnd();
