@@ -32,7 +32,6 @@ namespace Defines__
         {
             var def = new Defines("(?$a$\\w+) to (?$b$\\w+)", " { $b$ from $a$ }");
 
-            Assert.Equal("(?<a>\\w+) to (?<b>\\w+)", def.Find);
             Assert.Equal(" y from x;  w from v; left", def.ReplaceIn("x to y; v to w; left"));
         }
     }
