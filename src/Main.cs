@@ -70,8 +70,7 @@ namespace Defines__
                 SB.AppendLine(m.Value);
             }
             s = SB.ToString();
-            var tmchs = Syns.Matches(s);
-            foreach (Match m in tmchs)
+            foreach (Match m in Syns.Matches(s))
             {
                 Matches.Add(m);
             }
