@@ -81,8 +81,7 @@ namespace Defines__
                 int len = indexer[">"] - indexer["<"] - 1;
                 string find = tempStr.Substring(indexer["<"] + 1, len);
                 string repl = tempStr.Substring(indexer["="] + 1);
-                Defines S = new Defines(find, repl);
-                Defined.Add(S);
+                Defined.Add(new Defines(find, repl));
             }
             t = Synx.Replace(t, "");
             foreach (var def in Defined)
