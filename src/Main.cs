@@ -62,15 +62,15 @@ namespace Defines__
             var FileMan = new StreamReader(File.Open(TEMP_FILE, FileMode.Open, FileAccess.ReadWrite));
             t = FileMan.ReadToEnd();
             string s = "";
-            Regex Synx = new Regex("syntax\\s*{\\s*(\\s+<[^>]+>\\s+=\\s+{\\s+[^}]+\\s+})+\\s*}", RegexOptions.Multiline);
-            Regex Syns = new Regex("<[^>]+>\\s+=\\s+{\\s+[^}]+\\s+}");
+            Regex SyntaxBlock = new Regex("syntax\\s*{\\s*(\\s+<[^>]+>\\s+=\\s+{\\s+[^}]+\\s+})+\\s*}", RegexOptions.Multiline);
+            Regex Definition = new Regex("<[^>]+>\\s+=\\s+{\\s+[^}]+\\s+}");
             var SB = new StringBuilder();
-            foreach (Match m in Synx.Matches(t))
+            foreach (Match m in SyntaxBlock.Matches(t))
             {
                 SB.AppendLine(m.Value);
             }
             s = SB.ToString();
-            foreach (Match m in Syns.Matches(s))
+            foreach (Match m in Definition.Matches(s))
             {
                 Matches.Add(m);
             }
@@ -83,7 +83,7 @@ namespace Defines__
                 string repl = tempStr.Substring(indexer["="] + 1);
                 Defined.Add(new Defines(find, repl));
             }
-            t = Synx.Replace(t, "");
+            t = SyntaxBlock.Replace(t, "");
             foreach (var def in Defined)
             {
                 t = def.ReplaceIn(t);
