@@ -37,10 +37,10 @@ namespace Defines__
             }
             return temp;
         }
-        public string ReplaceIn(string tor)
+        public string ReplaceIn(string text)
         {
             Searcher = new Regex(Find);
-            return Searcher.Replace(tor, Replacer);
+            return Searcher.Replace(text, Replacer);
         }
         public void Dispose()
         {
